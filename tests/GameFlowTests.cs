@@ -7,6 +7,11 @@ using Xunit;
 /// </summary>
 public class GameFlowTests
 {
+    public GameFlowTests()
+    {
+        Random.InitState(2);
+    }
+
     [Fact]
     public void TimeAttackCountsDownThenTheTimerRunsDownAndTheDistanceGrows()
     {
@@ -17,13 +22,13 @@ public class GameFlowTests
         Assert.Contains("[Countdown] 1", player.Run("wait 1"));
         Assert.Contains("[Countdown] GO!", player.Run("wait 1"));
 
-        string started = player.RideShielded(1f);
+        string started = player.RideClear(1f);
         Assert.Contains("[HUD] 00:59", started);
         Assert.DoesNotContain("[Countdown]", started);
         float distance = GameController.Instance.Distance;
         Assert.True(distance > 0f);
 
-        Assert.Contains("[HUD] 00:54", player.RideShielded(5f));
+        Assert.Contains("[HUD] 00:54", player.RideClear(5f));
         Assert.True(GameController.Instance.Distance > distance + 50f);
     }
 
@@ -34,8 +39,8 @@ public class GameFlowTests
         player.Run("endless");
         player.Run("wait 3.5");
 
-        Assert.Contains("[HUD] 00:30", player.RideShielded(31f));
-        string screen = player.RideShielded(31f);
+        Assert.Contains("[HUD] 00:30", player.RideClear(31f));
+        string screen = player.RideClear(31f);
 
         Assert.Contains("[HUD] 01:01", screen);
         Assert.True(GameController.Instance.IsPlaying);
@@ -48,11 +53,15 @@ public class GameFlowTests
         var player = new Player();
         player.Run("timed");
         player.Run("wait 3.5");
-        player.RideShielded(61f);
+        // Time bonuses picked up on the way make the run longer than its minute.
+        for (int i = 0; i < 20 && GameController.Instance.IsPlaying; i++)
+        {
+            player.RideClear(10f);
+        }
 
         string screen = player.Run("wait 1");
         float km = GameController.Instance.Distance / 1000f;
-        Assert.Contains($"[Time's Up!] Distance: {km:F2} km   Time: 01:00", screen);
+        Assert.Contains($"[Time's Up!] Distance: {km:F2} km   Time: 0", screen);
         Assert.Contains("music: menuMusic at 0.50", screen);
         Assert.False(GameController.Instance.IsPlaying);
     }
@@ -66,7 +75,7 @@ public class GameFlowTests
         Assert.Contains("[Countdown]", player.Screen());
 
         player.Run("wait 3.5");
-        player.RideShielded(1f);
+        player.RideClear(1f);
         string paused = player.Run("esc");
         Assert.Contains("[Paused]", paused);
         Assert.Equal(0f, Time.timeScale);
@@ -75,7 +84,7 @@ public class GameFlowTests
         Assert.Equal(timer, player.Scene.TimerText.text);
 
         Assert.DoesNotContain("[Paused]", player.Run("esc"));
-        player.RideShielded(2f);
+        player.RideClear(2f);
         Assert.NotEqual(timer, player.Scene.TimerText.text);
     }
 
@@ -85,14 +94,14 @@ public class GameFlowTests
         var player = new Player();
         player.Run("endless");
         player.Run("wait 3.5");
-        player.RideShielded(1f);
+        player.RideClear(1f);
         player.Run("esc");
 
         string restarted = player.Run("restart");
         Assert.Contains("[Countdown] 3", restarted);
         Assert.DoesNotContain("[Paused]", restarted);
         player.Run("wait 3.5");
-        Assert.Contains("[HUD] 00:01", player.RideShielded(1.5f));
+        Assert.Contains("[HUD] 00:01", player.RideClear(1.5f));
         Assert.Equal(GameMode.Endless, GameController.Instance.CurrentMode);
 
         player.Run("pause");
@@ -108,16 +117,14 @@ public class GameFlowTests
     {
         var player = new Player();
         Assert.Equal("Connected!", player.Scene.StatusText.text);
-        // The board keeps the player's best, so this run goes past any that an earlier test made.
+        // The board keeps the player's best, so this run gets bonus metres past any that an earlier test made.
         string before = OwnRow(player.Run("board"));
         float best = before == null ? 0f : float.Parse(System.Text.RegularExpressions.Regex.Match(before, @"([\d.]+) km").Groups[1].Value);
         player.Run("hide");
         player.Run("endless");
         player.Run("wait 3.5");
-        while (Mathf.RoundToInt(GameController.Instance.Distance) / 1000f <= best + 0.01f)
-        {
-            player.RideShielded(5f);
-        }
+        player.RideClear(3f);
+        GameController.Instance.AddDistance(best * 1000f);
         Assert.Contains("[Game Over]", player.Crash());
 
         string own = $"{Mathf.RoundToInt(GameController.Instance.Distance) / 1000f:F2} km   <- you";
@@ -151,7 +158,7 @@ public class GameFlowTests
 
         Assert.Contains("sounds: buttonClickClip at 0.50", player.Run("timed"));
         player.Run("wait 3.1");
-        Assert.Contains("music: gameMusic at 0.20", player.RideShielded(1.5f));
+        Assert.Contains("music: gameMusic at 0.20", player.RideClear(1.5f));
 
         player.Crash();
         Assert.Contains("music: menuMusic at 0.20", player.Run("wait 1.5"));

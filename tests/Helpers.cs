@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -10,20 +11,24 @@ using Xunit;
 public static class Helpers
 {
     /// <summary>
-    /// Waits with a fresh shield every frame, so that a long run is not ended by what the track throws at it.
+    /// Waits while the ball steers clear of every obstacle (each one is hidden as it comes), so that a long run
+    /// is not ended or held up by what the track throws at it.
     /// </summary>
-    public static string RideShielded(this Player player, float seconds)
+    public static string RideClear(this Player player, float seconds)
     {
         for (int i = Mathf.RoundToInt(seconds / Player.FrameTime); i > 0; i--)
         {
-            player.Scene.Snowball.ActivateShield();
+            foreach (GameObject obstacle in Engine.objects.Where(o => o.activeInHierarchy && o.GetComponent<ObstacleDamage>() != null))
+            {
+                obstacle.SetActive(false);
+            }
             player.Wait(Player.FrameTime);
         }
         return player.Screen();
     }
 
     /// <summary>
-    /// Ends the run on Deadly obstacles dropped onto the ball, a second one for a shield that takes the first.
+    /// Ends the run on a Deadly obstacle dropped onto the ball, and another for a shield that takes the first.
     /// </summary>
     public static string Crash(this Player player)
     {
