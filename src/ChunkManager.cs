@@ -45,6 +45,8 @@ public class ChunkManager : MonoBehaviour
         chunkPositions[0] = Vector3.zero;
         chunkRotations[0] = Quaternion.identity;
         chunkCurves[0] = 0f;
+        // A new run's track gives bonuses from chunk 2 again, whatever chunk the last run reached.
+        ObstacleSpawner.ResetCollectibleCounter();
         UpdateChunks();
     }
 

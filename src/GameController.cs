@@ -241,12 +241,18 @@ public class GameController : MonoBehaviour
 
         if (countdownText != null)
         {
+            // Each number, then GO!, sounds once, in the frame that it appears.
             if (countdownTimer > 0)
             {
-                countdownText.text = Mathf.CeilToInt(countdownTimer).ToString();
+                string number = Mathf.CeilToInt(countdownTimer).ToString();
+                if (number != countdownText.text && AudioController.Instance != null)
+                    AudioController.Instance.PlayCountdownTick();
+                countdownText.text = number;
             }
             else
             {
+                if (countdownText.text != "GO!" && AudioController.Instance != null)
+                    AudioController.Instance.PlayCountdownGo();
                 countdownText.text = "GO!";
             }
         }

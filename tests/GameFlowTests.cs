@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -162,5 +163,36 @@ public class GameFlowTests
 
         player.Crash();
         Assert.Contains("music: menuMusic at 0.20", player.Run("wait 1.5"));
+    }
+
+    [Fact]
+    public void TheCountdownTicksAsEachNumberAppearsAndSoundsGo()
+    {
+        var player = new Player();
+        Assert.Contains("countdownTickClip", player.Run("timed"));
+        Assert.Contains("sounds: countdownTickClip", player.Run("wait 1"));
+        Assert.Contains("sounds: countdownTickClip", player.Run("wait 1"));
+        Assert.Contains("sounds: countdownGoClip", player.Run("wait 1"));
+        Assert.Contains("sounds: none", player.Run("wait 0.4"));
+
+        var sounds = player.Scene.Sfx.oneShots.Select(s => s.clip.name).ToArray();
+        Assert.Equal(3, sounds.Count(s => s == "countdownTickClip"));
+        Assert.Equal(1, sounds.Count(s => s == "countdownGoClip"));
+    }
+
+    [Fact]
+    public void AfterARestartTheNewTrackGivesBonusesFromChunkTwoAgain()
+    {
+        var player = new Player();
+        player.Run("endless");
+        player.Run("wait 3.5");
+        player.RideClear(10f);
+        player.Run("pause");
+        player.Run("restart");
+
+        var chunks = (System.Collections.Generic.Dictionary<int, GameObject>)typeof(ChunkManager)
+            .GetField("activeChunks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(player.Scene.Track);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, chunks.Keys.OrderBy(i => i));
+        Assert.Contains(chunks.Where(c => c.Key >= 2), c => c.Value.GetComponentsInChildren<Collectible>().Length > 0);
     }
 }

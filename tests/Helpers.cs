@@ -11,16 +11,17 @@ using Xunit;
 public static class Helpers
 {
     /// <summary>
-    /// Waits while the ball steers clear of every obstacle (each one is hidden as it comes), so that a long run
-    /// is not ended or held up by what the track throws at it.
+    /// Waits while the ball steers clear of every obstacle and bonus (each one is hidden as it comes), so that a
+    /// long run is not ended, held up or changed by what the track throws at it.
     /// </summary>
-    public static string RideClear(this Player player, float seconds)
+    public static string RideClear(this Player player, float seconds, System.Action beforeEachFrame = null)
     {
         for (int i = Mathf.RoundToInt(seconds / Player.FrameTime); i > 0; i--)
         {
-            foreach (GameObject obstacle in Engine.objects.Where(o => o.activeInHierarchy && o.GetComponent<ObstacleDamage>() != null))
+            beforeEachFrame?.Invoke();
+            foreach (GameObject thing in Engine.objects.Where(o => o.activeInHierarchy && (o.GetComponent<ObstacleDamage>() != null || o.GetComponent<Collectible>() != null)))
             {
-                obstacle.SetActive(false);
+                thing.SetActive(false);
             }
             player.Wait(Player.FrameTime);
         }
@@ -32,24 +33,33 @@ public static class Helpers
     /// </summary>
     public static string Crash(this Player player)
     {
-        GameObject deadly = player.Scene.ObstaclePrefabs[ObstacleDamage.ObstacleType.Deadly];
         for (int i = 0; i < 3 && GameController.Instance.IsPlaying; i++)
         {
-            Transform ball = player.Scene.Snowball.transform;
-            Vector3 nextStep = ball.position + ball.GetComponent<Rigidbody>().linearVelocity * Time.fixedDeltaTime;
-            Object.Instantiate(deadly, nextStep, Quaternion.identity);
-            player.Wait(0.1f);
+            player.DropOnBall(player.Scene.ObstaclePrefabs[ObstacleDamage.ObstacleType.Deadly]);
         }
         return player.Screen();
     }
 
     /// <summary>
-    /// Places a copy of one of the scene's prefabs on the track ahead of the ball, resting on the snow.
+    /// Drops a copy of a prefab where the ball will be at the next physics step, then waits a tenth of a second.
     /// </summary>
-    public static GameObject PlaceAhead(this Player player, GameObject prefab, float distance)
+    public static GameObject DropOnBall(this Player player, GameObject prefab)
+    {
+        Transform ball = player.Scene.Snowball.transform;
+        Vector3 nextStep = ball.position + ball.GetComponent<Rigidbody>().linearVelocity * Time.fixedDeltaTime;
+        GameObject copy = Object.Instantiate(prefab, nextStep, Quaternion.identity);
+        player.Wait(0.1f);
+        return copy;
+    }
+
+    /// <summary>
+    /// Places a copy of one of the scene's prefabs on the track ahead of the ball, and to its right by side,
+    /// resting on the snow.
+    /// </summary>
+    public static GameObject PlaceAhead(this Player player, GameObject prefab, float distance, float side = 0f)
     {
         SnowballController ball = player.Scene.Snowball;
-        Vector3 spot = ball.transform.position + ball.TrackForward * distance;
+        Vector3 spot = ball.transform.position + ball.TrackForward * distance + Vector3.Cross(Vector3.up, ball.TrackForward) * side;
         Physics.SphereCast(spot + Vector3.up * 10f, 0.1f, Vector3.down, out RaycastHit ground, 40f, 1 << GameScene.SnowLayer);
         return Object.Instantiate(prefab, ground.point + Vector3.up * (prefab.transform.localScale.y * 0.5f), Quaternion.LookRotation(ball.TrackForward));
     }
