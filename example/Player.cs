@@ -177,6 +177,7 @@ public sealed class Player
             }
         }
 
+        screen.AppendLine(View(scene));
         SnowballController ball = scene.Snowball;
         AudioSource music = scene.Music;
         string musicText = music.isPlaying ? $"{music.clip.name} at {music.volume * AudioListener.volume:F2}" : "none";
@@ -193,5 +194,45 @@ public sealed class Player
         screen.Append(FormattableString.Invariant(
             $"ball x{ball.CurrentScale:F2} speed {ball.Speed:F1}   music: {musicText}   sounds: {soundText}   blur {scene.Blur.intensity.value:F2}"));
         return screen.ToString();
+    }
+
+    /// <summary>
+    /// What the camera shows of the world: the track and what lies on it within 60 m ahead of the ball, the
+    /// flying debris and where the camera stands.
+    /// </summary>
+    private static string View(GameScene scene)
+    {
+        Transform ball = scene.Snowball.transform;
+        Vector3 forward = scene.Snowball.TrackForward;
+        Vector3 right = Vector3.Cross(Vector3.up, forward);
+        GameObject[] shown = Engine.Objects.Where(o => o.activeInHierarchy).ToArray();
+        float Ahead(GameObject o) => Vector3.Dot(o.transform.position - ball.position, forward);
+
+        var view = new StringBuilder("view: ");
+        GameObject[] chunks = Engine.Objects.Where(o => o.GetComponent<TerrainChunkGenerator>() != null && o.transform.parent == null).ToArray();
+        view.Append($"{chunks.Count(c => c.activeSelf)} chunks on the track, {chunks.Count(c => !c.activeSelf)} in the pool");
+        foreach (GameObject chunk in chunks.Where(c => c.activeSelf && Ahead(c) > 0f).OrderBy(Ahead))
+        {
+            Vector3 heading = chunk.transform.forward;
+            double turn = Math.Atan2(Vector3.Dot(Vector3.Cross(forward, heading), Vector3.up), Vector3.Dot(forward, heading)) * Mathf.Rad2Deg;
+            if (Math.Abs(turn) > 5)
+            {
+                view.Append(FormattableString.Invariant($"; it turns {Math.Abs(turn):F0}° {(turn < 0 ? "left" : "right")} {Ahead(chunk):F0} m ahead"));
+                break;
+            }
+        }
+
+        var things = shown.Where(o => (o.GetComponent<ObstacleDamage>() != null || o.GetComponent<Collectible>() != null) && Ahead(o) > 0f && Ahead(o) < 60f);
+        foreach (GameObject thing in things.OrderBy(Ahead))
+        {
+            float side = Vector3.Dot(thing.transform.position - ball.position, right);
+            view.Append(FormattableString.Invariant($"; {thing.name.Replace("(Clone)", "")} {Ahead(thing):F0} m ahead, {Math.Abs(side):F0} m {(side < 0 ? "left" : "right")}"));
+        }
+
+        int barriers = shown.Count(o => o.name.Contains("Barrier") && Ahead(o) > 0f && Ahead(o) < 60f);
+        int debris = shown.Count(o => o.name == "Snow Chunk(Clone)");
+        Vector3 camera = scene.Camera.transform.position - ball.position;
+        view.Append(FormattableString.Invariant($"; {barriers} barriers at the edges; {debris} snow chunks flying; camera {-Vector3.Dot(camera, forward):F1} m behind, {camera.y:F1} m up"));
+        return view.ToString();
     }
 }
