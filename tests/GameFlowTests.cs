@@ -154,7 +154,8 @@ public class GameFlowTests
         Assert.Contains("music: menuMusic at 0.20", player.Run("volume music 0.2"));
         Assert.Contains("music: menuMusic at 0.00", player.Run("mute on"));
         Assert.Contains("music: menuMusic at 0.20", player.Run("mute off"));
-        Assert.Equal(0.7f, player.Scene.Ambient.volume * 2f + 0.1f, 3);
+        player.Run("volume ambient 0.6");
+        Assert.Equal(0.6f, player.Scene.Ambient.volume);
         player.Run("volume sfx 0.5");
 
         Assert.Contains("sounds: buttonClickClip at 0.50", player.Run("timed"));

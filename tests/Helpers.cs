@@ -19,7 +19,7 @@ public static class Helpers
         for (int i = Mathf.RoundToInt(seconds / Player.FrameTime); i > 0; i--)
         {
             beforeEachFrame?.Invoke();
-            foreach (GameObject thing in Engine.objects.Where(o => o.activeInHierarchy && (o.GetComponent<ObstacleDamage>() != null || o.GetComponent<Collectible>() != null)))
+            foreach (GameObject thing in Engine.Objects.Where(o => o.activeInHierarchy && (o.GetComponent<ObstacleDamage>() != null || o.GetComponent<Collectible>() != null)).ToArray())
             {
                 thing.SetActive(false);
             }

@@ -26,7 +26,7 @@ public class RunTests
         return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
-    private static GameObject[] Chunks() => Engine.objects.Where(o => !o.destroyed && o.GetComponent<TerrainChunkGenerator>() != null && o.name.EndsWith("(Clone)")).ToArray();
+    private static GameObject[] Chunks() => Engine.Objects.Where(o => o.GetComponent<TerrainChunkGenerator>() != null && o.name.EndsWith("(Clone)")).ToArray();
 
     [Fact]
     public void TheBallRollsDownTheSnowGrowsSpeedsUpWithItsScaleAndSteers()
@@ -176,7 +176,7 @@ public class RunTests
         Assert.Empty(Debris());
     }
 
-    private static GameObject[] Debris() => Engine.objects.Where(o => !o.destroyed && o.name == "Snow Chunk(Clone)").ToArray();
+    private static GameObject[] Debris() => Engine.Objects.Where(o => o.name == "Snow Chunk(Clone)").ToArray();
 
     [Fact]
     public void EachBonusDoesItsWorkSoundsAndDisappears()
