@@ -237,6 +237,11 @@ namespace UnityEngine
     {
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
+        /// <summary>
+        /// Shapes closer than this count as touching, so that a body resting on another stays in one contact.
+        /// </summary>
+        private const float ContactOffset = 0.05f;
+
         internal static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 
         /// <summary>
@@ -289,7 +294,7 @@ namespace UnityEngine
                 {
                     if (!sphere.Live || body.isKinematic) break;
                     Vector3 center = sphere.WorldCenter;
-                    float radius = sphere.WorldRadius;
+                    float radius = sphere.WorldRadius + ContactOffset;
                     if (!other.Live || other.gameObject == sphere.gameObject || !other.Near(center, radius)
                         || !other.Touches(center, radius, out Vector3 point, out Vector3 normal, out float depth)) continue;
 
@@ -307,8 +312,11 @@ namespace UnityEngine
 
                     Rigidbody otherBody = other.GetComponent<Rigidbody>();
                     Vector3 relative = body.linearVelocity - (otherBody != null ? otherBody.linearVelocity : Vector3.zero);
-                    body.transform.position += normal * depth;
                     float into = Vector3.Dot(body.linearVelocity, normal);
+                    if (depth > ContactOffset)
+                    {
+                        body.transform.position += normal * (depth - ContactOffset);
+                    }
                     if (into < 0f)
                     {
                         body.linearVelocity -= normal * into;
