@@ -54,15 +54,11 @@ public class GameFlowTests
         var player = new Player();
         player.Run("timed");
         player.Run("wait 3.5");
-        // Time bonuses picked up on the way make the run longer than its minute.
-        for (int i = 0; i < 20 && GameController.Instance.IsPlaying; i++)
-        {
-            player.RideClear(10f);
-        }
+        player.RideClear(61f);
 
         string screen = player.Run("wait 1");
         float km = GameController.Instance.Distance / 1000f;
-        Assert.Contains($"[Time's Up!] Distance: {km:F2} km   Time: 0", screen);
+        Assert.Matches($@"\[Time's Up!\] Distance: {km:F2} km   Time: (00:59|01:00)", screen);
         Assert.Contains("music: menuMusic at 0.50", screen);
         Assert.False(GameController.Instance.IsPlaying);
     }
