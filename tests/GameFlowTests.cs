@@ -187,8 +187,7 @@ public class GameFlowTests
         player.Run("pause");
         player.Run("restart");
 
-        var chunks = (System.Collections.Generic.Dictionary<int, GameObject>)typeof(ChunkManager)
-            .GetField("activeChunks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(player.Scene.Track);
+        var chunks = Helpers.Field<System.Collections.Generic.Dictionary<int, GameObject>>(player.Scene.Track, "activeChunks");
         Assert.Equal(new[] { 0, 1, 2, 3 }, chunks.Keys.OrderBy(i => i));
         Assert.Contains(chunks.Where(c => c.Key >= 2), c => c.Value.GetComponentsInChildren<Collectible>().Length > 0);
     }

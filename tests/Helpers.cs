@@ -63,4 +63,12 @@ public static class Helpers
         Physics.SphereCast(spot + Vector3.up * 10f, 0.1f, Vector3.down, out RaycastHit ground, 40f, 1 << GameScene.SnowLayer);
         return Object.Instantiate(prefab, ground.point + Vector3.up * (prefab.transform.localScale.y * 0.5f), Quaternion.LookRotation(ball.TrackForward));
     }
+
+    /// <summary>
+    /// Reads a private field of one of the game's scripts.
+    /// </summary>
+    public static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+    }
 }

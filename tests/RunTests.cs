@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,11 +18,6 @@ public class RunTests
         player.Run(mode);
         player.Run("wait 3.5");
         return player;
-    }
-
-    private static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
     private static GameObject[] Chunks() => Engine.Objects.Where(o => o.GetComponent<TerrainChunkGenerator>() != null && o.name.EndsWith("(Clone)")).ToArray();
@@ -80,7 +74,7 @@ public class RunTests
     public void EachChunkAfterTheFirstGetsBarriersObstaclesAndEveryFewChunksABonusAsTheRulesSay()
     {
         Player player = Rolling();
-        var chunks = Field<System.Collections.Generic.Dictionary<int, GameObject>>(player.Scene.Track, "activeChunks");
+        var chunks = Helpers.Field<System.Collections.Generic.Dictionary<int, GameObject>>(player.Scene.Track, "activeChunks");
         var seen = new System.Collections.Generic.Dictionary<int, (string name, Vector3 at, float size)[]>();
         player.RideClear(12f, () =>
         {
@@ -170,7 +164,7 @@ public class RunTests
         string screen = player.Run("wait 1");
         Assert.Contains("damageClip", screen);
         Assert.True(Debris().Length >= 3);
-        Assert.True(Field<float>(player.Scene.Camera, "shakeIntensity") > 0f);
+        Assert.True(Helpers.Field<float>(player.Scene.Camera, "shakeIntensity") > 0f);
 
         player.RideClear(2f);
         Assert.Empty(Debris());
@@ -196,9 +190,9 @@ public class RunTests
         Assert.InRange(GameController.Instance.TimeRemaining, time + 9.85f, time + 9.95f);
 
         player.DropOnBall(player.Scene.CollectiblePrefabs[CollectibleType.SpeedBoost]);
-        Assert.Equal(37.5f, Field<float>(ball, "baseSpeed"));
+        Assert.Equal(37.5f, Helpers.Field<float>(ball, "baseSpeed"));
         player.RideClear(5f);
-        Assert.Equal(25f, Field<float>(ball, "baseSpeed"));
+        Assert.Equal(25f, Helpers.Field<float>(ball, "baseSpeed"));
 
         player.DropOnBall(player.Scene.CollectiblePrefabs[CollectibleType.Shield]);
         scale = ball.CurrentScale;
@@ -223,11 +217,11 @@ public class RunTests
         Assert.True(Vector3.Dot(later, ball.TrackForward) < Vector3.Dot(early, ball.TrackForward) - 2f);
         Assert.True(later.y > early.y + 1f);
 
-        Assert.Equal(0f, Field<float>(player.Scene.Camera, "shakeIntensity"));
+        Assert.Equal(0f, Helpers.Field<float>(player.Scene.Camera, "shakeIntensity"));
         // Twice, for a shield picked up on the way that takes the first.
         player.DropOnBall(player.Scene.ObstaclePrefabs[ObstacleDamage.ObstacleType.Small]);
         player.DropOnBall(player.Scene.ObstaclePrefabs[ObstacleDamage.ObstacleType.Small]);
-        Assert.True(Field<float>(player.Scene.Camera, "shakeIntensity") > 0f);
+        Assert.True(Helpers.Field<float>(player.Scene.Camera, "shakeIntensity") > 0f);
     }
 
     [Fact]
