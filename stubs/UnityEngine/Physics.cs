@@ -290,11 +290,12 @@ namespace UnityEngine
                 SphereCollider sphere = body.GetComponent<SphereCollider>();
                 if (sphere == null) continue;
 
+                // The sphere's place and size are read again only after a push or a message may have changed them.
+                Vector3 center = sphere.WorldCenter;
+                float radius = sphere.WorldRadius + ContactOffset;
                 foreach (Collider other in Engine.colliders.ToArray())
                 {
                     if (!sphere.Live || body.isKinematic) break;
-                    Vector3 center = sphere.WorldCenter;
-                    float radius = sphere.WorldRadius + ContactOffset;
                     if (!other.Live || other.gameObject == sphere.gameObject || !other.Near(center, radius)
                         || !other.Touches(center, radius, out Vector3 point, out Vector3 normal, out float depth)) continue;
 
@@ -306,6 +307,8 @@ namespace UnityEngine
                         {
                             Send(other.gameObject, "OnTriggerEnter", sphere);
                             Send(sphere.gameObject, "OnTriggerEnter", other);
+                            center = sphere.WorldCenter;
+                            radius = sphere.WorldRadius + ContactOffset;
                         }
                         continue;
                     }
@@ -327,6 +330,8 @@ namespace UnityEngine
                         Send(sphere.gameObject, "OnCollisionEnter", new Collision(other, new ContactPoint { point = point, normal = normal }, relative));
                         Send(other.gameObject, "OnCollisionEnter", new Collision(sphere, new ContactPoint { point = point, normal = -normal }, -relative));
                     }
+                    center = sphere.WorldCenter;
+                    radius = sphere.WorldRadius + ContactOffset;
                 }
             }
             contacts = touching;
