@@ -64,7 +64,7 @@ public class ChunkManager : MonoBehaviour
     private int GetPlayerChunkIndex()
     {
         // Find which chunk the player is approximately on
-        for (int i = 0; i < 1000; i++)
+        for (int i = 0; i < chunkPositions.Count; i++)
         {
             if (!chunkPositions.ContainsKey(i)) break;
 

@@ -409,11 +409,10 @@ public class SnowballController : MonoBehaviour
 
     private System.Collections.IEnumerator SpeedBoostCoroutine(float multiplier, float duration)
     {
-        // Restores the baseSpeed captured when this boost started.
-        float originalSpeed = baseSpeed;
+        // Takes back only its own multiplier, so a boost that overlaps another ends without undoing it.
         baseSpeed *= multiplier;
         yield return new WaitForSeconds(duration);
-        baseSpeed = originalSpeed;
+        baseSpeed /= multiplier;
     }
 
     public void ActivateShield()

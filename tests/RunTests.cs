@@ -71,6 +71,21 @@ public class RunTests
     }
 
     [Fact]
+    public void TheTrackGoesOnPastTheThousandthChunk()
+    {
+        Player player = Rolling();
+        var positions = Helpers.Field<System.Collections.Generic.Dictionary<int, Vector3>>(player.Scene.Track, "chunkPositions");
+        var chunks = Helpers.Field<System.Collections.Generic.Dictionary<int, GameObject>>(player.Scene.Track, "activeChunks");
+        // The ball is carried from chunk to chunk, a frame on each.
+        for (int i = 1; i <= 1005 && positions.ContainsKey(i); i++)
+        {
+            player.RideClear(Player.FrameTime, () => player.Scene.Snowball.transform.position = positions[i] + Vector3.up * 2f);
+        }
+
+        Assert.True(chunks.ContainsKey(1006), $"chunks {string.Join(", ", chunks.Keys.OrderBy(k => k))}");
+    }
+
+    [Fact]
     public void EachChunkAfterTheFirstGetsBarriersObstaclesAndEveryFewChunksABonusAsTheRulesSay()
     {
         Player player = Rolling();
@@ -191,6 +206,10 @@ public class RunTests
 
         player.DropOnBall(player.Scene.CollectiblePrefabs[CollectibleType.SpeedBoost]);
         Assert.Equal(37.5f, Helpers.Field<float>(ball, "baseSpeed"));
+        player.RideClear(1f);
+        // A second boost while the first runs: when both have ended, the speed is back where it was.
+        player.DropOnBall(player.Scene.CollectiblePrefabs[CollectibleType.SpeedBoost]);
+        Assert.Equal(56.25f, Helpers.Field<float>(ball, "baseSpeed"));
         player.RideClear(5f);
         Assert.Equal(25f, Helpers.Field<float>(ball, "baseSpeed"));
 
