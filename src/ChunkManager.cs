@@ -35,7 +35,6 @@ public class ChunkManager : MonoBehaviour
     private Dictionary<int, float> chunkCurves = new Dictionary<int, float>();
 
     private int currentChunkIndex;
-    private float length => chunkLength;
 
     private void Start()
     {
@@ -180,9 +179,9 @@ public class ChunkManager : MonoBehaviour
         // Calculate new position based on previous chunk
         Vector3 direction = prevRotation * Vector3.forward;
         // For length 50 and 15°, tan ≈ 0.268, giving a drop of about −13.4.
-        float heightDrop = -length * Mathf.Tan(slopeAngle * Mathf.Deg2Rad);
+        float heightDrop = -chunkLength * Mathf.Tan(slopeAngle * Mathf.Deg2Rad);
 
-        chunkPositions[index] = prevPosition + direction * length + Vector3.up * heightDrop;
+        chunkPositions[index] = prevPosition + direction * chunkLength + Vector3.up * heightDrop;
         // The previous chunk's curve turns this chunk's heading. A curve therefore shows up in the
         // chunk after it.
         chunkRotations[index] = prevRotation * Quaternion.Euler(0f, prevCurve, 0f);
