@@ -50,8 +50,7 @@ public class SnowDebris : MonoBehaviour
         if (debrisPrefab == null) return;
 
         // Spawn at contact point
-        Vector3 spawnPos = contactPoint;
-        GameObject debris = Instantiate(debrisPrefab, spawnPos, Random.rotation);
+        GameObject debris = Instantiate(debrisPrefab, contactPoint, Random.rotation);
         
         // Scale based on snowball size
         float scale = Random.Range(minScale, maxScale) * (1f + snowball.CurrentScale * scaleMultiplier);
