@@ -33,7 +33,6 @@ public class AudioController : MonoBehaviour
 
     public static AudioController Instance { get; private set; }
 
-    private float lastScale;
     private Coroutine musicFadeCoroutine;
 
     private void Awake()
